@@ -24,11 +24,14 @@ public class PlayingCard : MonoBehaviour
         for (int i = 0; i < cardValueText.Length; i++)
         {
             cardValueText[i].text = values.value;
-            // Suits 1 and 3 are drawn red; others keep the text's existing color, which is never
-            // reset when a card is reused.
+            // Suits 1 and 3 are drawn red, the others black, so a reused card takes its new suit's color.
             if (values.suit == 1 || values.suit == 3)
             {
                 cardValueText[i].color = red;
+            }
+            else
+            {
+                cardValueText[i].color = Color.black;
             }
         }
     }

@@ -132,18 +132,21 @@ public class SaveManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Restores by overwriting the main save with the oldest file, then reads that file.
+    /// Restores by overwriting the main save with the oldest file, then reads that file. When the
+    /// oldest file is playerdata.xml itself, it is read where it is and nothing is deleted.
     /// </summary>
     public PlayerData LoadPlayerBackup()
     {
         string loadPath = GetPathOfOldestXML();
-        if(File.Exists(playerPath))
+        if (loadPath != Path.GetFullPath(playerPath))
         {
-            File.Delete(playerPath);
+            if(File.Exists(playerPath))
+            {
+                File.Delete(playerPath);
+            }
+            // File.Copy without overwrite needs the delete above.
+            File.Copy(loadPath, playerPath);
         }
-        // File.Copy without overwrite needs the delete above. If the oldest file is playerdata.xml
-        // itself, that delete removes it and this copy fails.
-        File.Copy(loadPath, playerPath);
         XmlSerializer serializer = new XmlSerializer(typeof(PlayerData));
         using (FileStream fs = new FileStream(loadPath, FileMode.Open))
         {
