@@ -135,7 +135,7 @@ public class Scene
             // As a button's call: logged, and play goes on.
             Debug.LogException(e.InnerException);
         }
-        catch (Exception e) when (e is FormatException || e is InvalidOperationException || e is OverflowException)
+        catch (Exception e)
         {
             Console.Error.WriteLine("Cannot run \"" + line + "\": " + e.Message);
         }

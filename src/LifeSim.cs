@@ -166,42 +166,22 @@ namespace LifeSim
     {
         public static Dictionary<string, int> GetJobDictionary(List<Job> jobs)
         {
-            Dictionary<string, int> answer = new Dictionary<string, int>();
-            for (int i = 0; i < jobs.Count; i++)
-            {
-                answer[jobs[i].label] = i;
-            }
-            return answer;
+            return GetDictionary(jobs, x => x.label);
         }
 
         public static Dictionary<string, int> GetItemDictionary(List<Item> items)
         {
-            Dictionary<string, int> answer = new Dictionary<string, int>();
-            for (int i = 0; i < items.Count; i++)
-            {
-                answer[items[i].label] = i;
-            }
-            return answer;
+            return GetDictionary(items, x => x.label);
         }
 
         public static Dictionary<string, int> GetMajorDictionary(List<Major> majors)
         {
-            Dictionary<string, int> answer = new Dictionary<string, int>();
-            for (int i = 0; i < majors.Count; i++)
-            {
-                answer[majors[i].majorName] = i;
-            }
-            return answer;
+            return GetDictionary(majors, x => x.majorName);
         }
 
         public static Dictionary<string, int> GetFurnitureDictionary(List<Furniture> furniture)
         {
-            Dictionary<string, int> answer = new Dictionary<string, int>();
-            for (int i = 0; i < furniture.Count; i++)
-            {
-                answer[furniture[i].furnitureName] = i;
-            }
-            return answer;
+            return GetDictionary(furniture, x => x.furnitureName);
         }
 
         // [0] holds the degree jobs, [1] the criminal jobs; jobs without a major are in neither.
@@ -228,6 +208,16 @@ namespace LifeSim
             List<List<Job>> answer = new List<List<Job>>();
             answer.Add(degreeJobs);
             answer.Add(criminalJobs);
+            return answer;
+        }
+
+        private static Dictionary<string, int> GetDictionary<T>(List<T> list, Func<T, string> name)
+        {
+            Dictionary<string, int> answer = new Dictionary<string, int>();
+            for (int i = 0; i < list.Count; i++)
+            {
+                answer[name(list[i])] = i;
+            }
             return answer;
         }
 
