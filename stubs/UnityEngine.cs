@@ -2,7 +2,6 @@
 // the lifecycle messages, Invoke on a clock that Time.Advance moves, and the small value types
 // the game's scripts call. It is not Unity; the start (example/) plays the host's part with it.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -64,23 +63,6 @@ namespace UnityEngine
         {
             if (value is Object obj)
                 return map.TryGetValue(obj, out Object copy) ? copy : obj;
-            if (value is Events.UnityEvent)
-                return Activator.CreateInstance(value.GetType());
-            if (value is Array array && typeof(Object).IsAssignableFrom(array.GetType().GetElementType()))
-            {
-                Array copied = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
-                for (int i = 0; i < array.Length; i++)
-                    copied.SetValue(Remap(array.GetValue(i), map), i);
-                return copied;
-            }
-            if (value is IList list && value.GetType().IsGenericType
-                && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
-            {
-                var copied = (IList)Activator.CreateInstance(value.GetType());
-                foreach (object item in list)
-                    copied.Add(Remap(item, map));
-                return copied;
-            }
             return value;
         }
 
