@@ -238,7 +238,7 @@ public class Master : MonoBehaviour {
             Furniture f = GetFurniture("Resilience Gem");
             f.currentProgress += f.level + 1;
             if (f.currentProgress >= resilience) {
-                hunger.maxValue++;
+                hunger.maxValue += 5;
                 resilience++;
                 ui.Message("You gained 1 resilience!", 1);
                 ui.UpdateHunger();
@@ -746,7 +746,7 @@ public class Master : MonoBehaviour {
         }
 
         if (reqs.Length > 0) {
-            reqs = reqs.Substring(0, reqs.Length - Environment.NewLine.Length + 1);
+            reqs = reqs.Substring(0, reqs.Length - 1);
         }
 
         return reqs;
@@ -1357,7 +1357,7 @@ public class Master : MonoBehaviour {
             req += "Need " + reqChaPerLevel.ToString() + " charisma.\n";
         }
         if (req.Length > 0) {
-            req = req.Substring(0, req.Length - Environment.NewLine.Length + 1);
+            req = req.Substring(0, req.Length - 1);
         }
         return req;
     }
@@ -1461,7 +1461,6 @@ public class Master : MonoBehaviour {
     void AddBankLoad(double amt) {
         double truncInterest = Math.Round(Math.Floor(amt * 100) / 100, 2);
         bankBalance += truncInterest;
-        lifetimeCash += truncInterest;
         ui.UpdateBankNoClear();
     }
 
@@ -1595,8 +1594,9 @@ public class Master : MonoBehaviour {
             hunger.currentValue = hunger.maxValue;
         }
         if (hunger.currentValue < 0) {
-            AddHealth(Math.Floor(hunger.currentValue / 5));
+            double hpLoss = Math.Floor(hunger.currentValue / 5);
             hunger.currentValue = 0;
+            AddHealth(hpLoss);
         }
         ui.UpdateHunger();
     }
@@ -2116,6 +2116,7 @@ public class Master : MonoBehaviour {
         bus.ResetInitialize();
 
         totalExp = 0;
+        crimeExp = 0;
         inventory = new SerializableDictionary<string, SerializableDictionary<string, double>>();
         bookProgress = new SerializableDictionary<string, int>();
         currentJob = string.Empty;

@@ -34,7 +34,7 @@ namespace SystemExtensions
 
         public static int CountLines(this string s)
         {
-            return s.TrimEnd('\n').Split('\n').Length;
+            return s.Split('\n').Length;
         }
 
         /// <summary>

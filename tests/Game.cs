@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -32,6 +33,17 @@ public sealed class Game
     {
         foreach (string line in lines)
             scene.Run(line);
+    }
+
+    /// <summary>
+    /// Dates the save in the folder an hour back, as if the game had been closed since; the folder.
+    /// </summary>
+    public string SavedAnHourAgo()
+    {
+        string path = Path.Combine(folder, "playerdata.xml");
+        string hourAgo = DateTime.UtcNow.AddHours(-1).ToString("o");
+        File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), "<timeStamp>[^<]*", "<timeStamp>" + hourAgo));
+        return folder;
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using LifeSim;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -51,10 +50,7 @@ public class JobTests
 
         second.master.bankBalance = 10000;
         second.Run("Master.SaveButton");
-        string path = Path.Combine(first.folder, "playerdata.xml");
-        string hourAgo = DateTime.UtcNow.AddHours(-1).ToString("o");
-        File.WriteAllText(path, Regex.Replace(File.ReadAllText(path), "<timeStamp>[^<]*", "<timeStamp>" + hourAgo));
-        var third = new Game(first.folder);
+        var third = new Game(second.SavedAnHourAgo());
         Assert.Equal("Welcome!", third.ui.warningTitle.text);
         Assert.True(third.ui.warningBox.activeSelf);
         Assert.InRange(third.master.bankBalance, 10290, 10300);
@@ -83,11 +79,11 @@ public class JobTests
     {
         var game = new Game();
         game.Run("Master.ApplyForJob Cashier");
-        Assert.StartsWith("Need 10 total exp.", game.message);
+        Assert.Equal("Need 10 total exp.", game.message);
         game.Run("Master.ApplyForJob Accountant");
-        Assert.StartsWith("Need Associate's in Business.", game.message);
+        Assert.Equal("Need Associate's in Business.", game.message);
         game.Run("Master.ApplyForJob Robber");
-        Assert.StartsWith("Need 25 total crime exp.", game.message);
+        Assert.Equal("Need 25 total crime exp.", game.message);
         game.Run("Master.ApplyForJob Pickpocket");
         Assert.Equal("You get the job!", game.message);
         Assert.Equal("Pickpocket", game.ui.currentJobEntry.jobName.text);
@@ -193,7 +189,7 @@ public class JobTests
     {
         var game = new Game().WithCash(1000);
         game.Run("Master.AttendClass Business");
-        Assert.StartsWith("Need 1 charisma.", game.message);
+        Assert.Equal("Need 1 charisma.", game.message);
         game.master.charisma = 1;
         game.Run("Master.AttendClass Business", "wait 2");
         int index = game.master.GetMajorIndex("Business");
@@ -235,26 +231,31 @@ public class JobTests
         Assert.Equal("Not enough space!\nExpand your house!", game.message);
         game.Run("Master.UpgradeHouse");
         Assert.Equal("Expand: $10,000.00", game.ui.expandCostText.text);
-        game.Run("Master.UpgradeFurniture Speed Bag", "Master.UpgradeFurniture Vitality Gem");
+        game.Run("Master.UpgradeFurniture Speed Bag", "Master.UpgradeFurniture Resilience Gem");
         Assert.Equal("Space: 12/15", game.ui.houseSpaceText.text);
-        Assert.True(game.master.hasHPGem);
+        Assert.True(game.master.hasResGem);
         game.Run("wait 30");
-        Assert.Equal(1, game.master.vitality);
-        Assert.Equal(11, game.master.hp.maxValue);
+        Assert.Equal(1, game.master.resilience);
+        // a resilience point is worth 5 max hunger, as from the Punching Bag
+        Assert.Equal(55, game.master.hunger.maxValue);
     }
 
     [Fact]
     public void J14_DeathHalvesMoneyAndSkills()
     {
-        var game = new Game().WithCash(100);
+        var game = new Game().WithCash(140);
         game.master.intelligence = 4;
-        game.Run("Master.ApplyForJob Dishwasher", "Master.Work", "wait 2");
-        game.master.AddHunger(-100);
+        game.master.hp.currentValue = 1;
+        game.master.hunger.currentValue = 3;
+        game.Run("type bankInput 40", "Master.Deposit", "Master.ApplyForJob Dishwasher", "Master.Work", "wait 2");
+        // the shift's hunger runs 2 below zero and takes the last health point
         Assert.Equal("Oh No!", game.ui.warningTitle.text);
         Assert.Equal(55, game.master.cash);
+        Assert.Equal(20, game.master.bankBalance);
         Assert.Equal(2, game.master.intelligence);
         Assert.Equal(0, game.master.GetJob("Dishwasher").experience);
         Assert.Equal(5, game.master.hp.currentValue);
+        Assert.Equal("25/50", game.ui.hungerText.text);
     }
 
     [Fact]
@@ -291,6 +292,7 @@ public class JobTests
     public void J17_ResetLifeRaisesTheMultiplierAndClearsProgress()
     {
         var game = new Game().WithCash(1e13);
+        game.master.crimeExp = 25;
         string stock = game.stocks.GetCurrentStockList()[0].stockName;
         game.Run("Master.ApplyForJob Dishwasher", "Master.ResetLife");
         Assert.Equal("Life reset! Good luck!", game.message);
@@ -300,6 +302,8 @@ public class JobTests
         Assert.Equal("$3,010.00/hr\nExp: 0", Entry(game.ui.jobList, 0).jobRate.text);
         Assert.NotEqual(stock, game.stocks.GetCurrentStockList()[0].stockName);
         Assert.Equal(4, game.ui.jobList.childCount);
+        game.Run("Master.ApplyForJob Robber");
+        Assert.Equal("Need 25 total crime exp.", game.message);
     }
 
     [Fact]

@@ -22,7 +22,7 @@ public class RuleTests
     {
         var game = new Game();
         game.Run("Master.ApplyForJob Cook");
-        Assert.StartsWith("Need 50 total exp.\nNeed 1 vitality.\nNeed 1 stamina.", game.message);
+        Assert.Equal("Need 50 total exp.\nNeed 1 vitality.\nNeed 1 stamina.", game.message);
         game.master.totalExp = 50;
         game.master.vitality = 1;
         game.master.stamina = 1;
@@ -33,7 +33,7 @@ public class RuleTests
 
         SetCredits(game.master, "Business", 100);
         game.Run("Master.ApplyForJob Marketing Director");
-        Assert.StartsWith("Need Bachelor's in Business.\nNeed 100 total exp.\nNeed 3 charisma.", game.message);
+        Assert.Equal("Need Bachelor's in Business.\nNeed 100 total exp.\nNeed 3 charisma.", game.message);
         game.Run("Master.ApplyForJob Accountant");
         Assert.Equal("Accountant", game.master.currentJob);
 
@@ -194,28 +194,36 @@ public class RuleTests
     }
 
     [Fact]
-    public void OnlyAStockSalesProfitCountsInLifetimeCash()
+    public void LifetimeCashCountsEachEarningOnceAndOnlyAStockSalesProfit()
     {
         var game = new Game().WithCash(1000);
         Stock stock = game.stocks.GetCurrentStockList()[0];
         stock.price = 100;
         game.Run("StockMarket.BuyStock 0", "StockMarket.BuyStock 0");
-        double lifetime = game.master.lifetimeCash;
         stock.price = 150;
         game.Run("StockMarket.SellStock 0");
         Assert.Equal(1100, game.master.cash);
-        Assert.Equal(lifetime + 100, game.master.lifetimeCash);
+        Assert.Equal(1100, game.master.lifetimeCash);
+        game.Run("StockMarket.BuyStock 0", "StockMarket.BuyStock 0");
+        stock.price = 200;
+        // with direct deposit: the $10 shift, and the $100 profit of a $400 sale
+        game.Run("UIHandler.ToggleDD", "Master.ApplyForJob Dishwasher", "Master.Work", "wait 2", "StockMarket.SellStock 0");
+        Assert.Equal(410, game.master.bankBalance);
+        Assert.Equal(1210, game.master.lifetimeCash);
         game.Run("StockMarket.BuyStock 0");
         stock.price = 50;
         game.Run("StockMarket.SellStock 0", "StockMarket.SellStock 0");
-        Assert.Equal(lifetime + 100, game.master.lifetimeCash);
+        Assert.Equal(1210, game.master.lifetimeCash);
         Assert.StartsWith("You don't own any", game.message);
-
-        stock.price = 0.01;
         for (int i = 0; i < 30; i++)
             game.stocks.MoveAllStocks();
         Assert.Equal(20, stock.history.Count);
-        Assert.True(stock.price >= 0.01);
+
+        game.Run("Master.SaveButton");
+        var again = new Game(game.SavedAnHourAgo());
+        double interest = again.master.bankBalance - 460;
+        Assert.True(interest > 10);
+        Assert.InRange(again.master.lifetimeCash - 1210 - interest, 0, 0.01);
     }
 
     [Fact]
