@@ -60,7 +60,7 @@ namespace LifeSim
 
         private static string Pick(string[] names)
         {
-            return names[(int)(UnityEngine.Random.value * names.Length)];
+            return names[UnityEngine.Random.Range(0, names.Length)];
         }
     }
 

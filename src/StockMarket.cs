@@ -28,7 +28,7 @@ public class StockMarket : MonoBehaviour
             stock.stockName = string.Empty;
             for (int j = 0; j < 4; j++)
             {
-                stock.stockName += (char)('A' + (int)(UnityEngine.Random.value * 26));
+                stock.stockName += (char)('A' + UnityEngine.Random.Range(0, 26));
             }
             stock.price = Math.Round(10 + UnityEngine.Random.value * 90, 2);
             stock.history.Add(stock.price);

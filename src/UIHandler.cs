@@ -451,8 +451,10 @@ public class UIHandler : MonoBehaviour
     public void UpdateSpecificStoreListing(int index)
     {
         Item item = master.items[index];
+        // A luxury item is bought one at a time, whatever the multiplier.
+        double price = item.data.type == ItemType.Luxury ? item.data.price : master.GetItemPrice(item);
         storeEntries[index].jobName.text = item.label;
-        storeEntries[index].jobRate.text = "$" + master.GetItemPrice(item).MakeString() + "\nOwned: " + master.AmountOwned(item.label, item.data.type.ToString());
+        storeEntries[index].jobRate.text = "$" + price.MakeString() + "\nOwned: " + master.AmountOwned(item.label, item.data.type.ToString());
     }
 
     public void UpdateInventory(string type)
@@ -637,6 +639,8 @@ public class UIHandler : MonoBehaviour
     private GameObject NewParticle(ParticleKill template)
     {
         ParticleKill particle = Instantiate(template, template.transform.parent);
+        // ParticleKill tells the copies apart by name.
+        particle.name = template.name;
         particle.gameObject.SetActive(true);
         return particle.gameObject;
     }

@@ -20,13 +20,15 @@ namespace UnityEngine
 
         /// <summary>
         /// Copies the original's object with its children; fields of the copies that point inside
-        /// the copied hierarchy point at the copies. Active copies run OnEnable.
+        /// the copied hierarchy point at the copies. The copy is named "NAME(Clone)", its children
+        /// keep their names. Active copies run OnEnable.
         /// </summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             GameObject copy = CloneTree(source, parent, map);
+            copy.name = source.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map)
             {
                 if (pair.Key is Component)
@@ -348,11 +350,19 @@ namespace UnityEngine
         static System.Random generator = new System.Random();
 
         /// <summary>
-        /// In [0, 1).
+        /// In [0, 1], 1 included.
         /// </summary>
         public static float value
         {
-            get { return generator.Next(1 << 24) / (float)(1 << 24); }
+            get { return generator.Next((1 << 24) + 1) / (float)(1 << 24); }
+        }
+
+        /// <summary>
+        /// An int in [min, max), max excluded.
+        /// </summary>
+        public static int Range(int min, int max)
+        {
+            return generator.Next(min, max);
         }
 
         public static void InitState(int seed)

@@ -118,6 +118,7 @@ public class JobTests
         game.Run("Master.BuyItem Apple", "UIHandler.StoreMultButton");
         Assert.Equal("10x", game.ui.storeMultText.text);
         Assert.Equal("$50.00\nOwned: 1", Entry(game.ui.storeList, 0).jobRate.text);
+        Assert.Equal("$500.00\nOwned: 0", Entry(game.ui.storeList, 4).jobRate.text);
         game.Run("Master.BuyItem Apple");
         Assert.Equal("Not enough space!", game.message);
         game.Run("UIHandler.StoreMultButton", "Master.BuyItem Apple", "UIHandler.StoreMultButton");
