@@ -24,6 +24,7 @@ public class Scene
 
     readonly List<MonoBehaviour> roots = new List<MonoBehaviour>();
     readonly Dictionary<Text, string> shownTexts = new Dictionary<Text, string>();
+    Dictionary<GameObject, (string label, bool shown)> shownObjects = new Dictionary<GameObject, (string, bool)>();
 
     public Scene(string saveFolder)
     {
@@ -40,6 +41,7 @@ public class Scene
             foreach (MonoBehaviour root in roots)
                 root.gameObject.SendMessage(message);
         }
+        ChangedObjects();
     }
 
     public T Get<T>() where T : MonoBehaviour
@@ -48,8 +50,9 @@ public class Scene
     }
 
     /// <summary>
-    /// A root gets the root's component; an object or component a new blank inactive child named
-    /// after the field, filled the same way; an array of those four; anything else GameData's value.
+    /// A root gets the root's component; an object or component a new blank child named after the
+    /// field, inactive unless GameData marks it shown="true", filled the same way; an array of those
+    /// four; anything else GameData's value.
     /// </summary>
     void Fill(Component component, XElement data)
     {
@@ -92,7 +95,7 @@ public class Scene
             return new Sprite { name = name };
         var child = new GameObject(name);
         child.transform.parent = parent;
-        child.SetActive(false);
+        child.SetActive((bool?)data?.Attribute("shown") ?? false);
         if (type == typeof(GameObject))
             return child;
         if (typeof(Transform).IsAssignableFrom(type))
@@ -146,6 +149,8 @@ public class Scene
         string[] names = target.Split('.');
         MonoBehaviour root = roots.FirstOrDefault(r => r.name == names[0])
             ?? throw new InvalidOperationException("no such object");
+        if (target == "Master.AddCashFromPurchase")
+            throw new InvalidOperationException("purchases come only from the store, which does not run here");
         string[] args = arguments.Length == 0 ? new string[0] : arguments.Split(',').Select(a => a.Trim()).ToArray();
         MethodInfo method = root.GetType().GetMethods()
             .FirstOrDefault(m => m.Name == names.Last() && m.GetParameters().Length == args.Length)
@@ -179,9 +184,15 @@ public class Scene
     }
 
     /// <summary>
-    /// Every text whose value changed since the last call, as "parent/name: value".
+    /// What changed since the last call: every text, as "parent/name: value", then every root object
+    /// or child of one that was shown, hidden or destroyed.
     /// </summary>
-    public List<string> ChangedTexts()
+    public List<string> Changes()
+    {
+        return ChangedTexts().Concat(ChangedObjects()).ToList();
+    }
+
+    List<string> ChangedTexts()
     {
         var changed = new List<string>();
         foreach (GameObject gameObject in AllObjects())
@@ -195,6 +206,33 @@ public class Scene
             shownTexts[text] = text.text;
             changed.Add(text.transform.parent.name + "/" + text.name + ": " + text.text.Replace("\n", " | "));
         }
+        return changed;
+    }
+
+    /// <summary>
+    /// As "parent/name: shown", "hidden" or "gone"; a new copy counts once it is shown.
+    /// </summary>
+    List<string> ChangedObjects()
+    {
+        var objects = new Dictionary<GameObject, (string label, bool shown)>();
+        foreach (Transform root in roots.Select(r => r.transform))
+        {
+            objects[root.gameObject] = (root.name, root.gameObject.activeSelf);
+            for (int i = 0; i < root.childCount; i++)
+            {
+                GameObject child = root.GetChild(i).gameObject;
+                objects[child] = (root.name + "/" + child.name, child.activeSelf);
+            }
+        }
+        var changed = new List<string>();
+        foreach (var pair in objects)
+        {
+            bool seen = shownObjects.TryGetValue(pair.Key, out var before);
+            if (seen ? before.shown != pair.Value.shown : pair.Value.shown)
+                changed.Add(pair.Value.label + (pair.Value.shown ? ": shown" : ": hidden"));
+        }
+        changed.AddRange(shownObjects.Where(pair => !objects.ContainsKey(pair.Key)).Select(pair => pair.Value.label + ": gone"));
+        shownObjects = objects;
         return changed;
     }
 }

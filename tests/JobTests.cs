@@ -328,6 +328,8 @@ public class JobTests
         var game = new Game();
         game.Run("UIHandler.OpenCashShop true");
         Assert.Equal("$25,000.00", game.ui.iapCashTexts[0].text);
+        game.Run("Master.AddCashFromPurchase 100");
+        Assert.Equal(0, game.master.cash);
         game.master.PurchaseProduct(new Product("cashtier1", "$0.99", "USD"));
         Assert.Equal("Thank you for your purchase!", game.message);
         Assert.Equal(25000, game.master.cash);
@@ -363,7 +365,7 @@ public class JobTests
     public void J22_BusinessEarnsAndGrows()
     {
         var game = new Game();
-        game.business.businessBlocker.SetActive(true);
+        Assert.True(game.business.businessBlocker.activeSelf);
         game.Run("Business.BuyBusiness");
         Assert.Equal("Not enough cash!", game.message);
         game.WithCash(20000).Run("Business.BuyBusiness");
@@ -434,10 +436,10 @@ public class JobTests
     {
         var game = new Game();
         Menu menu = game.scene.Get<Menu>();
-        menu.associatedHighlight.SetActive(true);
+        Assert.True(menu.associatedHighlight.activeSelf);
+        game.scene.Changes();
         game.Run("Menu.Close");
-        Assert.False(menu.associatedHighlight.activeSelf);
-        Assert.False(menu.gameObject.activeSelf);
+        Assert.Equal(new[] { "Menu: hidden", "Menu/associatedHighlight: hidden" }, game.scene.Changes());
     }
 
     [Fact]
