@@ -192,7 +192,7 @@ namespace LifeSim
             for (int i = 0; i < jobs.Count; i++)
             {
                 string majorName = jobs[i].data.schoolReq.majorName;
-                if (string.IsNullOrEmpty(majorName))
+                if (majorName == string.Empty)
                 {
                     continue;
                 }

@@ -88,8 +88,8 @@ public class StockMarket : MonoBehaviour
         for (int i = 0; i < stocks.Count; i++)
         {
             Stock stock = stocks[i];
-            // Up or down by at most 10%, and never down to zero.
-            stock.price = Math.Max(0.01, Math.Round(stock.price * (0.9 + UnityEngine.Random.value * 0.2), 2));
+            // Up or down by at most 10%.
+            stock.price = Math.Round(stock.price * (0.9 + UnityEngine.Random.value * 0.2), 2);
             stock.history.Add(stock.price);
             if (stock.history.Count > historyLength)
             {

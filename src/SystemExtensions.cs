@@ -82,24 +82,17 @@ namespace SystemExtensions
                 return;
             }
             reader.MoveToContent();
-            while (reader.NodeType != XmlNodeType.EndElement && reader.NodeType != XmlNodeType.None)
+            while (reader.NodeType != XmlNodeType.EndElement)
             {
-                if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "item")
-                {
-                    reader.ReadStartElement("item");
-                    reader.ReadStartElement("key");
-                    TKey key = (TKey)keySerializer.Deserialize(reader);
-                    reader.ReadEndElement();
-                    reader.ReadStartElement("value");
-                    TValue value = (TValue)valueSerializer.Deserialize(reader);
-                    reader.ReadEndElement();
-                    reader.ReadEndElement();
-                    this[key] = value;
-                }
-                else
-                {
-                    reader.Skip();
-                }
+                reader.ReadStartElement("item");
+                reader.ReadStartElement("key");
+                TKey key = (TKey)keySerializer.Deserialize(reader);
+                reader.ReadEndElement();
+                reader.ReadStartElement("value");
+                TValue value = (TValue)valueSerializer.Deserialize(reader);
+                reader.ReadEndElement();
+                reader.ReadEndElement();
+                Add(key, value);
                 reader.MoveToContent();
             }
             reader.ReadEndElement();

@@ -657,10 +657,7 @@ public class UIHandler : MonoBehaviour
 
     private void PopParticle(List<GameObject> particles)
     {
-        if (particles.Count > 0)
-        {
-            Destroy(particles[0]);
-            particles.RemoveAt(0);
-        }
+        Destroy(particles[0]);
+        particles.RemoveAt(0);
     }
 }

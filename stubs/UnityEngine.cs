@@ -25,7 +25,7 @@ namespace UnityEngine
         /// </summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
+            GameObject source = ((Component)(Object)original).gameObject;
             var map = new Dictionary<Object, Object>();
             GameObject copy = CloneTree(source, parent, map);
             copy.name = source.name + "(Clone)";
@@ -73,7 +73,7 @@ namespace UnityEngine
         /// </summary>
         public static void Destroy(Object obj)
         {
-            GameObject gameObject = obj as GameObject ?? ((Component)obj).gameObject;
+            GameObject gameObject = (GameObject)obj;
             gameObject.transform.parent = null;
             gameObject.DestroyTree();
         }
@@ -130,15 +130,10 @@ namespace UnityEngine
             foreach (Component component in components)
             {
                 if (component is MonoBehaviour behaviour)
-                    behaviour.CancelInvoke();
+                    Time.Cancel(behaviour, null);
             }
             for (int i = 0; i < transform.childCount; i++)
                 transform.GetChild(i).gameObject.DestroyTree();
-        }
-
-        public T AddComponent<T>() where T : Component
-        {
-            return (T)AddComponent(typeof(T));
         }
 
         /// <summary>
@@ -238,11 +233,6 @@ namespace UnityEngine
             Time.Schedule(this, methodName, time, repeatRate);
         }
 
-        public void CancelInvoke()
-        {
-            Time.Cancel(this, null);
-        }
-
         public void CancelInvoke(string methodName)
         {
             Time.Cancel(this, methodName);
@@ -291,11 +281,6 @@ namespace UnityEngine
         static double now;
         static long order;
 
-        public static float time
-        {
-            get { return (float)now; }
-        }
-
         internal static void Schedule(MonoBehaviour target, string method, double delay, double repeat)
         {
             schedule.Add(new Scheduled { target = target, method = method, due = now + delay, repeat = repeat, order = order++ });
@@ -330,7 +315,7 @@ namespace UnityEngine
                     schedule.Remove(next);
                 }
                 if (!next.target.Call(next.method))
-                    Debug.LogError("Trying to Invoke method: " + next.target.GetType().Name + "." + next.method + " couldn't be called.");
+                    Console.Error.WriteLine("Trying to Invoke method: " + next.target.GetType().Name + "." + next.method + " couldn't be called.");
             }
             now = end;
         }
@@ -416,26 +401,23 @@ namespace UnityEngine
     [Serializable]
     public struct Vector3
     {
-        public float x, y, z;
+        public float x, y;
 
         public Vector3(float x, float y, float z)
         {
             this.x = x;
             this.y = y;
-            this.z = z;
         }
     }
 
     /// <summary>
-    /// Keeps the Euler angles it was made from; nothing here rotates.
+    /// Nothing here rotates.
     /// </summary>
     public struct Quaternion
     {
-        public Vector3 eulerAngles;
-
         public static Quaternion Euler(float x, float y, float z)
         {
-            return new Quaternion { eulerAngles = new Vector3(x, y, z) };
+            return new Quaternion();
         }
     }
 
@@ -528,11 +510,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Console.WriteLine(message);
-        }
-
-        public static void LogError(object message)
-        {
-            Console.Error.WriteLine(message);
         }
 
         public static void LogException(Exception exception)
