@@ -6,16 +6,19 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The game as the start builds it, on a save folder of its own, with what it logs.
+/// The game as the start builds it, on a save folder of its own, with what it logs. A folder it
+/// made is removed when it is disposed.
 /// </summary>
-public sealed class Game
+public sealed class Game : IDisposable
 {
     public readonly string folder;
+    readonly bool ownFolder;
     public readonly Scene scene;
     public readonly StringWriter log = new StringWriter(), errors = new StringWriter();
 
     public Game(string folder = null, int seed = 1)
     {
+        ownFolder = folder == null;
         this.folder = folder ?? Directory.CreateTempSubdirectory("lifesim").FullName;
         Console.SetOut(log);
         Console.SetError(errors);
@@ -53,5 +56,11 @@ public sealed class Game
     {
         master.AddCash(amount);
         return this;
+    }
+
+    public void Dispose()
+    {
+        if (ownFolder)
+            Directory.Delete(folder, true);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using LifeSim;
+using SystemExtensions;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -19,7 +20,7 @@ public class JobTests
     [Fact]
     public void J01_NewLifeFillsTheSceneAndSavesAfterThirtySeconds()
     {
-        var game = new Game();
+        using var game = new Game();
         Assert.Equal("$0.00", game.ui.cashText.text);
         Assert.Equal("Dishwasher", Entry(game.ui.jobList, 0).jobName.text);
         Assert.Equal(4, game.ui.jobList.childCount);
@@ -34,12 +35,12 @@ public class JobTests
     [Fact]
     public void J02_LoadBringsTheLifeBackWithOfflineEarnings()
     {
-        var first = new Game().WithCash(100);
+        using var first = new Game().WithCash(100);
         first.Run("Master.ApplyForJob Dishwasher", "StockMarket.BuyStock 0", "UIHandler.FoodMultButton",
             "UIHandler.StoreMultButton", "UIHandler.StoreMultButton", "Master.SaveButton");
         Stock stock = first.stocks.GetCurrentStockList()[0];
 
-        var second = new Game(first.folder);
+        using var second = new Game(first.folder);
         Assert.Equal(first.master.cash, second.master.cash);
         Assert.Equal("Dishwasher", second.ui.currentJobEntry.jobName.text);
         Assert.Equal(stock.stockName, second.stocks.GetCurrentStockList()[0].stockName);
@@ -50,7 +51,7 @@ public class JobTests
 
         second.master.bankBalance = 10000;
         second.Run("Master.SaveButton");
-        var third = new Game(second.SavedAnHourAgo());
+        using var third = new Game(second.SavedAnHourAgo());
         Assert.Equal("Welcome!", third.ui.warningTitle.text);
         Assert.True(third.ui.warningBox.activeSelf);
         Assert.InRange(third.master.bankBalance, 10290, 10300);
@@ -59,13 +60,13 @@ public class JobTests
     [Fact]
     public void J03_BrokenSaveOffersTheBackup()
     {
-        var first = new Game().WithCash(50);
+        using var first = new Game().WithCash(50);
         first.Run("Master.SaveButton");
         first.master.AddCash(50);
         first.Run("Master.SaveButton");
         File.WriteAllText(Path.Combine(first.folder, "playerdata.xml"), "broken");
 
-        var second = new Game(first.folder);
+        using var second = new Game(first.folder);
         Assert.Equal("Data Error", second.ui.warningTitle.text);
         Assert.True(second.ui.warningBox.activeSelf);
         second.Run("click warningButton");
@@ -77,7 +78,7 @@ public class JobTests
     [Fact]
     public void J04_ApplyingSaysWhatIsMissingOrGivesTheJob()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("Master.ApplyForJob Cashier");
         Assert.Equal("Need 10 total exp.", game.message);
         game.Run("Master.ApplyForJob Accountant");
@@ -94,7 +95,7 @@ public class JobTests
     [Fact]
     public void J05_WorkPaysAndSpendsEnergyAndHunger()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("Master.Work");
         Assert.Equal("You don't have a job!", game.message);
         game.Run("Master.ApplyForJob Dishwasher", "Master.Work");
@@ -109,12 +110,16 @@ public class JobTests
         game.master.totalExp = 9;
         game.Run("Master.Work", "wait 2");
         Assert.True(game.ui.jobAlert.activeSelf);
+        game.master.AddEnergy(-8);
+        game.Run("Master.Work");
+        Assert.Equal("Too tired!", game.message);
+        Assert.False(game.ui.inputBlocker.activeSelf);
     }
 
     [Fact]
     public void J06_ShopSellsAtTheMultiplierWithinTheRoom()
     {
-        var game = new Game().WithCash(3000);
+        using var game = new Game().WithCash(23000);
         game.Run("Master.BuyItem Apple", "UIHandler.StoreMultButton");
         Assert.Equal("10x", game.ui.storeMultText.text);
         Assert.Equal("$50.00\nOwned: 1", Entry(game.ui.storeList, 0).jobRate.text);
@@ -128,15 +133,20 @@ public class JobTests
         Assert.Equal("Lacking required furniture!", game.message);
         game.Run("Master.BuyItem Watch", "Master.BuyItem Watch");
         Assert.Equal("You already have one of those!", game.message);
-        game.Run("Master.BuyItem Used Car");
-        Assert.Equal(25, game.master.workTimeReducer);
-        Assert.Equal(3000 - 25 - 500 - 2000, game.master.cash);
+        game.Run("Master.BuyItem Used Car", "Master.BuyItem Sports Car", "Master.BuyItem Used Car");
+        Assert.Equal("Switched car to Used Car!", game.message);
+        Assert.Equal(23000 - 25 - 500 - 2000 - 20000, game.master.cash);
+        // the car cuts the work bar's 1.02 s by a quarter
+        game.Run("Master.ApplyForJob Dishwasher", "Master.Work", "wait 0.7");
+        Assert.True(game.ui.inputBlocker.activeSelf);
+        game.Run("wait 0.1");
+        Assert.False(game.ui.inputBlocker.activeSelf);
     }
 
     [Fact]
     public void J07_EatingFillsHungerAndHealth()
     {
-        var game = new Game().WithCash(100);
+        using var game = new Game().WithCash(100);
         game.Run("Master.BuyItem Apple", "Master.UseItem Apple, Food");
         Assert.Equal("You don't need that.", game.message);
         game.master.AddHunger(-20);
@@ -151,7 +161,7 @@ public class JobTests
     [Fact]
     public void J08_ReadingABookToTheEndRaisesItsSkill()
     {
-        var game = new Game().WithCash(1000);
+        using var game = new Game().WithCash(1000);
         game.Run("Master.UpgradeFurniture Bookshelf", "Master.BuyItem Textbook", "Master.UseItem Textbook, Book", "wait 2");
         Assert.Equal("x1\nProgress: 1/3", Entry(game.ui.bookList, 0).jobRate.text);
         game.Run("Master.UseItem Textbook, Book", "wait 2", "Master.UseItem Textbook, Book", "wait 2");
@@ -164,19 +174,19 @@ public class JobTests
     [Fact]
     public void J09_SleepRestoresEnergyByTheBed()
     {
-        var game = new Game();
+        using var game = new Game().WithCash(1000);
         game.Run("Master.Sleep");
         Assert.Equal("You're wide awake!", game.message);
         game.master.AddEnergy(-5);
-        game.Run("Master.Sleep", "wait 2");
-        Assert.Equal(6, game.master.energy.currentValue);
-        Assert.Equal(48, game.master.hunger.currentValue);
+        game.Run("Master.UpgradeFurniture Bed", "Master.Sleep", "wait 2");
+        Assert.Equal(7, game.master.energy.currentValue);
+        Assert.Equal(46, game.master.hunger.currentValue);
     }
 
     [Fact]
     public void J10_ExerciseBuildsUpToAStat()
     {
-        var game = new Game().WithCash(1000);
+        using var game = new Game().WithCash(1000);
         game.Run("Master.UpgradeFurniture Barbell", "Master.Exercise Barbell", "wait 2");
         Assert.Equal("Progress 1/2.", game.message);
         game.Run("Master.Exercise Barbell", "wait 2");
@@ -188,7 +198,7 @@ public class JobTests
     [Fact]
     public void J11_ClassesEarnCreditsAndADegree()
     {
-        var game = new Game().WithCash(1000);
+        using var game = new Game().WithCash(1000);
         game.Run("Master.AttendClass Business");
         Assert.Equal("Need 1 charisma.", game.message);
         game.master.charisma = 1;
@@ -208,7 +218,7 @@ public class JobTests
     [Fact]
     public void J12_BankDepositsWithdrawsAndPaysInterest()
     {
-        var game = new Game().WithCash(100);
+        using var game = new Game().WithCash(100);
         game.Run("type bankInput abc", "Master.Deposit");
         Assert.Equal("Invalid input.", game.message);
         game.Run("type bankInput 50", "Master.Deposit");
@@ -227,7 +237,7 @@ public class JobTests
     [Fact]
     public void J13_HomeUpgradesNeedSpaceAndGemsAddStats()
     {
-        var game = new Game().WithCash(20000);
+        using var game = new Game().WithCash(20000);
         game.Run("Master.UpgradeFurniture Bookshelf", "Master.UpgradeFurniture Barbell", "Master.UpgradeFurniture Speed Bag");
         Assert.Equal("Not enough space!\nExpand your house!", game.message);
         game.Run("Master.UpgradeHouse");
@@ -244,7 +254,7 @@ public class JobTests
     [Fact]
     public void J14_DeathHalvesMoneyAndSkills()
     {
-        var game = new Game().WithCash(140);
+        using var game = new Game().WithCash(140);
         game.master.intelligence = 4;
         game.master.hp.currentValue = 1;
         game.master.hunger.currentValue = 3;
@@ -262,7 +272,7 @@ public class JobTests
     [Fact]
     public void J15_SaveQuitAndResetData()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("Master.SaveButton");
         Assert.Equal("Game saved!", game.message);
         game.Run("Master.SaveAndQuitButton");
@@ -271,7 +281,7 @@ public class JobTests
         Assert.True(Application.quitRequested);
         Assert.True(File.Exists(Path.Combine(game.folder, "playerdatabackup.xml")));
 
-        var again = new Game(game.folder);
+        using var again = new Game(game.folder);
         again.Run("Master.ResetDataButton", "click warningButton");
         Assert.True(Application.quitRequested);
         Assert.Empty(Directory.GetFiles(game.folder));
@@ -280,19 +290,19 @@ public class JobTests
     [Fact]
     public void J16_StatsPanelShowsPlayTimeAndMultiplierGain()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("UIHandler.OpenStats true", "wait 5");
         Assert.True(game.ui.statsPanel.activeSelf);
         Assert.Equal("00:00:00:05", game.ui.playTimeText.text);
         game.master.AddCash(1e13);
         Assert.Equal("+300.00", game.ui.multiplierText.text);
-        Assert.NotEqual("0", game.ui.lifeScoreText.text);
+        Assert.Equal("2,157", game.ui.lifeScoreText.text);
     }
 
     [Fact]
     public void J17_ResetLifeRaisesTheMultiplierAndClearsProgress()
     {
-        var game = new Game().WithCash(1e13);
+        using var game = new Game().WithCash(1e13);
         game.master.crimeExp = 25;
         string stock = game.stocks.GetCurrentStockList()[0].stockName;
         game.Run("Master.ApplyForJob Dishwasher", "Master.ResetLife");
@@ -310,7 +320,7 @@ public class JobTests
     [Fact]
     public void J18_CashBoostRaisesRatesForFiveMinutes()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("Master.ApplyForJob Dishwasher", "Master.ShowRewardAd");
         Assert.False(game.ui.adsButton.interactable);
         Assert.Equal("$15.00/hr\nExp: 0", game.ui.currentJobEntry.jobRate.text);
@@ -325,7 +335,7 @@ public class JobTests
     [Fact]
     public void J19_PurchaseAddsCashTierOrMultiplier()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("UIHandler.OpenCashShop true");
         Assert.Equal("$25,000.00", game.ui.iapCashTexts[0].text);
         game.Run("Master.AddCashFromPurchase 100");
@@ -341,7 +351,7 @@ public class JobTests
     [Fact]
     public void J20_PlayGamesGetsAchievementsWhenSignedIn()
     {
-        var game = new Game();
+        using var game = new Game();
         PlayGamesHandler playGames = game.scene.Get<PlayGamesHandler>();
         game.Run("Master.ApplyForJob Dishwasher", "PlayGamesHandler.OpenAchievements");
         Assert.Contains("YOUR_ACHIEVEMENT_ID_FIRST_JOB 100%", game.log.ToString());
@@ -353,7 +363,7 @@ public class JobTests
     [Fact]
     public void J21_AnalyticsAreLogged()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("Master.ApplyForJob Dishwasher");
         string log = game.log.ToString();
         Assert.Contains("AppsFlyer: started", log);
@@ -364,7 +374,7 @@ public class JobTests
     [Fact]
     public void J22_BusinessEarnsAndGrows()
     {
-        var game = new Game();
+        using var game = new Game();
         Assert.True(game.business.businessBlocker.activeSelf);
         game.Run("Business.BuyBusiness");
         Assert.Equal("Not enough cash!", game.message);
@@ -385,31 +395,39 @@ public class JobTests
     [Fact]
     public void J23_EmployeesAreHiredRejectedAndFired()
     {
-        var game = new Game().WithCash(100000);
+        using var game = new Game().WithCash(100000);
         game.Run("Business.BuyBusiness", "wait 30");
         int applicants = game.ui.applicantList.childCount;
         Assert.True(applicants >= 2);
-        double rate = game.business.GetCashPerSec();
+        double cash = game.master.cash;
         game.Run("Business.HireEmployee 0");
-        Assert.Single(game.master.business.employees);
+        Employee hired = Assert.Single(game.master.business.employees);
         Assert.Equal(1, game.ui.employeeList.childCount);
-        Assert.True(game.business.GetCashPerSec() > rate);
+        Assert.Equal(cash - hired.cost, game.master.cash, 6);
+        // level 1: $0.20/sec, and 2.5 cents more for each point of effectiveness
+        cash = game.master.cash;
+        game.Run("wait 1");
+        Assert.Equal(cash + Math.Round(0.2 + 0.025 * hired.effectiveness, 2), game.master.cash, 6);
         game.Run("Business.RejectEmployee 0");
         Assert.Equal(applicants - 2, game.ui.applicantList.childCount);
+        cash = game.master.cash;
         game.Run("Business.FireEmployee 0");
         Assert.Empty(game.master.business.employees);
-        Assert.Equal(rate, game.business.GetCashPerSec());
+        Assert.Equal(cash - hired.severance, game.master.cash, 6);
+        Assert.Equal("$0.20/sec", game.business.businessInfo.jobRate.text);
     }
 
     [Fact]
     public void J24_StocksMoveAndTrade()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("StockMarket.BuyStock 0");
         Assert.Equal("Not enough cash!", game.message);
         Stock stock = game.stocks.GetCurrentStockList()[0];
         game.Run("wait 10");
         Assert.Equal(2, stock.history.Count);
+        Assert.NotEqual(stock.history[0], stock.price);
+        Assert.Equal("$" + stock.price.MakeString() + "\nShares: 0", Entry(game.stocks.stockList, 0).jobRate.text);
         // the entry's two texts, its chart and the chart's one segment
         Assert.Equal(4, game.stocks.stockList.GetChild(0).childCount);
         game.WithCash(1000).Run("StockMarket.BuyStock 0");
@@ -423,10 +441,10 @@ public class JobTests
     [Fact]
     public void J25_MusicIsMutedAndStaysMuted()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("UIHandler.ToggleMusic", "Master.SaveButton");
         Assert.True(game.ui.music.mute);
-        var again = new Game(game.folder);
+        using var again = new Game(game.folder);
         Assert.True(again.ui.music.mute);
         Assert.Equal("Music: Off", again.ui.musicText.text);
     }
@@ -434,7 +452,7 @@ public class JobTests
     [Fact]
     public void J26_MenuClosesWithItsHighlight()
     {
-        var game = new Game();
+        using var game = new Game();
         Menu menu = game.scene.Get<Menu>();
         Assert.True(menu.associatedHighlight.activeSelf);
         game.scene.Changes();
@@ -445,7 +463,7 @@ public class JobTests
     [Fact]
     public void J27_ParticlesShowAndGo()
     {
-        var game = new Game().WithCash(1000);
+        using var game = new Game().WithCash(1000);
         game.master.charisma = 1;
         Func<string, int> count = name => Enumerable.Range(0, game.ui.transform.childCount)
             .Count(i => game.ui.transform.GetChild(i).name == name);
@@ -461,23 +479,24 @@ public class JobTests
     [Fact]
     public void J28_PlayingCardTakesItsSuitsColour()
     {
-        var game = new Game();
+        using var game = new Game();
         PlayingCard card = game.scene.Get<PlayingCard>();
-        game.Run("PlayingCard.Initialize A, 1");
+        game.Run("PlayingCard.Initialize A, 3");
         Assert.All(card.cardValueText, text => Assert.Equal(card.red, text.color));
-        Assert.Equal(card.suits[1], card.cardSuitImgs[0].sprite);
-        game.Run("PlayingCard.Initialize 5, 0");
+        Assert.Equal(card.suits[3], card.cardSuitImgs[0].sprite);
+        game.Run("PlayingCard.Initialize 5, 2");
         Assert.All(card.cardValueText, text => Assert.Equal(Color.black, text.color));
         Assert.Equal("5", card.cardValueText[0].text);
-        bool back = card.cardBack.activeSelf;
         game.Run("PlayingCard.Flip");
-        Assert.NotEqual(back, card.cardBack.activeSelf);
+        Assert.True(card.cardBack.activeSelf);
+        game.Run("PlayingCard.Flip");
+        Assert.False(card.cardBack.activeSelf);
     }
 
     [Fact]
     public void J29_PlayerDataComesBackFromBytes()
     {
-        var game = new Game().WithCash(123);
+        using var game = new Game().WithCash(123);
         game.Run("Master.ApplyForJob Dishwasher", "Master.SaveButton");
         SaveManager save = game.scene.Get<SaveManager>();
         byte[] bytes = save.GetPlayerBytes(game.master.playerData);

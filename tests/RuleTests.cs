@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using LifeSim;
@@ -20,7 +21,7 @@ public class RuleTests
     [Fact]
     public void JobRequirementsCheckExperienceStatsDegreeAndCrime()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("Master.ApplyForJob Cook");
         Assert.Equal("Need 50 total exp.\nNeed 1 vitality.\nNeed 1 stamina.", game.message);
         game.master.totalExp = 50;
@@ -46,9 +47,10 @@ public class RuleTests
     public void CrimePaysWithinThirtyPercentAndCanStabShootOrArrest()
     {
         var seen = new HashSet<string>();
-        for (int seed = 0; seen.Count < 3 && seed < 100; seed++)
+        double lowest = double.MaxValue, highest = 0;
+        for (int seed = 0; seed < 20; seed++)
         {
-            var game = new Game(seed: seed).WithCash(100);
+            using var game = new Game(seed: seed).WithCash(100);
             int index = game.master.GetJobIndex("Pickpocket");
             Job job = game.master.jobs[index];
             job.data.schoolReq.credits = 1000;
@@ -58,23 +60,30 @@ public class RuleTests
             {
                 seen.Add("arrested");
                 Assert.InRange(game.master.cash, 57, 63);
+                lowest = Math.Min(lowest, game.master.cash * 2 - 100);
+                highest = Math.Max(highest, game.master.cash * 2 - 100);
                 Assert.Equal(0, game.master.crimeExp);
                 Assert.Equal(0, game.master.GetJob("Pickpocket").experience);
                 Assert.Equal(20, game.master.GetJob("Pickpocket").hourlyRate);
                 continue;
             }
             Assert.InRange(game.master.cash, 114, 126);
+            lowest = Math.Min(lowest, game.master.cash - 100);
+            highest = Math.Max(highest, game.master.cash - 100);
             Assert.Equal(1, game.master.crimeExp);
             seen.Add(game.message);
             Assert.Equal(game.message == "You've been stabbed!" ? 5 : 1, game.master.hp.currentValue);
         }
         Assert.Equal(new HashSet<string> { "arrested", "You've been stabbed!", "You've been shot!" }, seen);
+        // $20 an hour, give or take 30%
+        Assert.InRange(lowest, 14, 15);
+        Assert.InRange(highest, 25, 26);
     }
 
     [Fact]
     public void StoreRoomComesFromFurnitureAndMaxBuysWhatFits()
     {
-        var game = new Game().WithCash(362);
+        using var game = new Game().WithCash(362);
         game.Run("Master.UpgradeFurniture Bookshelf", "Master.BuyItem Textbook", "Master.BuyItem Textbook", "Master.BuyItem Textbook");
         Assert.Equal("Not enough space!", game.message);
         Assert.Equal(2, game.master.AmountOwned("Textbook", "Book"));
@@ -94,7 +103,7 @@ public class RuleTests
     [Fact]
     public void EatingTakesNoMoreThanHungerNeedsAndReadingNeedsEnergy()
     {
-        var game = new Game().WithCash(100);
+        using var game = new Game().WithCash(100);
         game.Run("UIHandler.StoreMultButton", "UIHandler.StoreMultButton", "Master.BuyItem Apple", "UIHandler.FoodMultButton");
         Assert.Equal("10x", game.ui.foodMultText.text);
         game.master.AddHunger(-12);
@@ -111,7 +120,7 @@ public class RuleTests
     [Fact]
     public void BusinessCostsCapsAndCashPerSecond()
     {
-        var game = new Game().WithCash(100000);
+        using var game = new Game().WithCash(100000);
         game.Run("Business.BuyBusiness", "Business.BusinessUpgrade");
         Assert.Equal("Not enough BP!", game.message);
         Assert.Equal(90000, game.master.cash);
@@ -134,19 +143,15 @@ public class RuleTests
     [Fact]
     public void BankAmountsParseAsTheyAreShown()
     {
-        double amount = 0;
-        Assert.True("$1,234.56".TryExtendedParse(ref amount));
-        Assert.Equal(1234.56, amount);
-        Assert.Equal("1.23 Million", 1234567.0.MakeString());
-        Assert.True(1234567.0.MakeString().TryExtendedParse(ref amount));
-        Assert.Equal(1230000, amount);
-        Assert.Equal("3.00 Decillion", 3e33.MakeString());
-        Assert.False("12abc".TryExtendedParse(ref amount));
-
-        var game = new Game().WithCash(2000000);
+        using var game = new Game().WithCash(2000000);
         game.Run("type bankInput 1.5 Million", "Master.Deposit");
-        Assert.Equal(1500000, game.master.bankBalance);
-        foreach (string input in new[] { "", "-5", "junk" })
+        Assert.Equal("$1.50 Million", game.ui.bankBalanceText.text);
+        game.Run("type bankInput $1.50 Million", "Master.Withdraw", "type bankInput $1,234.56", "Master.Deposit");
+        Assert.Equal("$1,234.56", game.ui.bankBalanceText.text);
+        Assert.Equal(2000000 - 1234.56, game.master.cash, 6);
+        game.Run("type bankInput 3.00 Decillion", "Master.Deposit");
+        Assert.Equal("Not enough cash!", game.message);
+        foreach (string input in new[] { "", "-5", "12abc" })
         {
             game.ui.messageText.text = string.Empty;
             game.Run("type bankInput " + input, "Master.Withdraw");
@@ -157,30 +162,46 @@ public class RuleTests
     }
 
     [Fact]
-    public void SavesRotateAndTheOnlySaveSurvivesABackupLoad()
+    public void ForceLoadKeepsTheOnlySaveAndBuildsTheListingsOnce()
     {
-        var game = new Game().WithCash(10);
-        game.Run("Master.SaveButton");
-        game.master.AddCash(10);
-        game.Run("Master.SaveButton");
-        SaveManager save = game.scene.Get<SaveManager>();
-        Assert.Equal(20, save.LoadPlayer().cash);
-        Assert.Equal(10, save.LoadPlayerBackup().cash);
-        Assert.Equal(10, save.LoadPlayer().cash);
+        using var game = new Game();
+        string path = Path.Combine(game.folder, "playerdata.xml");
+        File.WriteAllText(path, "broken");
+        using var broken = new Game(game.folder);
+        broken.Run("click warningButton");
+        Assert.Equal("broken", File.ReadAllText(path));
 
-        File.Delete(Path.Combine(game.folder, "playerdatabackup.xml"));
-        var again = new Game(game.folder);
+        File.Delete(path);
+        using var saved = new Game(game.folder).WithCash(10);
+        saved.Run("Master.SaveButton");
+        saved.master.AddCash(5);
+        saved.Run("Master.SaveButton");
+        File.WriteAllText(path, File.ReadAllText(path).Replace("<currentJob />", "<currentJob>Astronaut</currentJob>"));
+        using var again = new Game(game.folder);
+        Assert.Equal("Data Error", again.ui.warningTitle.text);
         again.Run("click warningButton");
-        Assert.Equal(string.Empty, again.errors.ToString());
         Assert.Equal(10, again.master.cash);
-        Assert.True(File.Exists(Path.Combine(game.folder, "playerdata.xml")));
         Assert.Equal(4, again.ui.jobList.childCount);
+    }
+
+    [Fact]
+    public void LoadFallsBackToTheBackupAndPaysTheBusinessForTimeAway()
+    {
+        using var game = new Game().WithCash(10010);
+        game.Run("Business.BuyBusiness", "Master.SaveButton");
+        game.SavedAnHourAgo();
+        File.Move(Path.Combine(game.folder, "playerdata.xml"), Path.Combine(game.folder, "playerdatabackup.xml"));
+        using var again = new Game(game.folder);
+        // an hour of $0.20/sec, 15% of it
+        Assert.Equal("Welcome!", again.ui.warningTitle.text);
+        Assert.StartsWith("You earned $108.0", again.ui.warningBody.text);
+        Assert.InRange(again.master.cash, 118, 118.1);
     }
 
     [Fact]
     public void PlayerDataWithEverythingLoadsBackEqual()
     {
-        var game = new Game().WithCash(100000);
+        using var game = new Game().WithCash(100000);
         game.Run("Master.UpgradeFurniture Bookshelf", "Master.BuyItem Textbook", "Master.BuyItem Apple", "Master.UseItem Textbook, Book",
             "wait 2", "Business.BuyBusiness", "wait 30", "Business.HireEmployee 0", "StockMarket.BuyStock 2", "Master.SaveButton");
         SaveManager save = game.scene.Get<SaveManager>();
@@ -196,7 +217,7 @@ public class RuleTests
     [Fact]
     public void LifetimeCashCountsEachEarningOnceAndOnlyAStockSalesProfit()
     {
-        var game = new Game().WithCash(1000);
+        using var game = new Game().WithCash(1000);
         Stock stock = game.stocks.GetCurrentStockList()[0];
         stock.price = 100;
         game.Run("StockMarket.BuyStock 0", "StockMarket.BuyStock 0");
@@ -220,7 +241,7 @@ public class RuleTests
         Assert.Equal(20, stock.history.Count);
 
         game.Run("Master.SaveButton");
-        var again = new Game(game.SavedAnHourAgo());
+        using var again = new Game(game.SavedAnHourAgo());
         double interest = again.master.bankBalance - 460;
         Assert.True(interest > 10);
         Assert.InRange(again.master.lifetimeCash - 1210 - interest, 0, 0.01);
@@ -229,7 +250,7 @@ public class RuleTests
     [Fact]
     public void AnotherAdRestartsTheBoostsFiveMinutes()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("Master.ShowRewardAd", "wait 200", "Master.ShowRewardAd", "wait 200");
         Assert.True(game.master.boosting);
         game.Run("wait 101");
@@ -239,7 +260,7 @@ public class RuleTests
     [Fact]
     public void AchievementsUnlockOneAtATimeAndAreCounted()
     {
-        var game = new Game();
+        using var game = new Game();
         game.Run("Master.ApplyForJob Dishwasher");
         Assert.Equal(1, game.master.CountAchievements());
         game.master.AddCash(20000);
