@@ -427,7 +427,7 @@ public class Master : MonoBehaviour {
 
         if (secondsSinceLastScoreUpdate >= 300) {
             if (playGames.authenticated) {
-                if (lifetimeCash > highestLifeTimeCash) {
+                if (lifetimeCash >= highestLifeTimeCash) {
                     playGames.AddScoreToLeaderboard("YOUR_LEADERBOARD_ID_LIFE_SCORES", CalculateLifeScore());
                 }
             }
@@ -716,7 +716,7 @@ public class Master : MonoBehaviour {
             level = GetMajorLevel(job.data.schoolReq.majorName);
         }
 
-        if (level != string.Empty && level != job.data.schoolReq.degreeLevel) {
+        if (level != string.Empty && GetCreditRequirement(level) < GetCreditRequirement(job.data.schoolReq.degreeLevel)) {
             reqs += "Need " + job.data.schoolReq.degreeLevel + "'s in " + job.data.schoolReq.majorName + ".\n";
         }
         if (job.data.schoolReq.majorName != "CriminalJob") {

@@ -90,6 +90,11 @@ public class JobTests
         Assert.Equal("Pickpocket", game.ui.currentJobEntry.jobName.text);
         game.Run("Master.ApplyForJob Dishwasher");
         Assert.Equal("Dishwasher", game.master.currentJob);
+        Major business = game.master.GetMajor("Business");
+        business.credits = 250;
+        game.master.majors[game.master.GetMajorIndex("Business")] = business;
+        game.Run("Master.ApplyForJob Accountant");
+        Assert.Equal("Accountant", game.master.currentJob);
     }
 
     [Fact]
@@ -355,6 +360,8 @@ public class JobTests
         PlayGamesHandler playGames = game.scene.Get<PlayGamesHandler>();
         game.Run("Master.ApplyForJob Dishwasher", "PlayGamesHandler.OpenAchievements");
         Assert.Contains("YOUR_ACHIEVEMENT_ID_FIRST_JOB 100%", game.log.ToString());
+        game.Run("Master.Work", "wait 301", "PlayGamesHandler.OpenLeaderboard");
+        Assert.Contains("Play Games leaderboards: YOUR_LEADERBOARD_ID_LIFE_SCORES 1", game.log.ToString());
         playGames.authenticated = false;
         game.Run("PlayGamesHandler.OpenLeaderboard");
         Assert.Equal("You're not connected to Google Play.", game.message);
