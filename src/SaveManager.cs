@@ -74,7 +74,7 @@ public class SaveManager : MonoBehaviour
         }
         else
         {
-            loadPath = GetPathOfEarliestXML();
+            loadPath = GetPathOfLatestXML();
         }
         XmlSerializer serializer = new XmlSerializer(typeof(PlayerData));
         using (FileStream fs = new FileStream(loadPath, FileMode.Open))
@@ -86,10 +86,9 @@ public class SaveManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite the name, this returns the most recently written XML file. It throws if the folder
-    /// has no XML files.
+    /// Returns the most recently written XML file. It throws if the folder has no XML files.
     /// </summary>
-    private string GetPathOfEarliestXML()
+    private string GetPathOfLatestXML()
     {
         DirectoryInfo d = new DirectoryInfo(Application.persistentDataPath + "/");
         FileInfo[] Files = d.GetFiles("*.xml");
@@ -117,18 +116,18 @@ public class SaveManager : MonoBehaviour
         DirectoryInfo d = new DirectoryInfo(Application.persistentDataPath + "/");
         FileInfo[] Files = d.GetFiles("*.xml");
 
-        DateTime latestTime = DateTime.MaxValue;
-        int latestIndex = 0;
+        DateTime oldestTime = DateTime.MaxValue;
+        int oldestIndex = 0;
         for (int i = 0; i < Files.Length; i++)
         {
-            if (Files[i].LastWriteTimeUtc < latestTime)
+            if (Files[i].LastWriteTimeUtc < oldestTime)
             {
-                latestTime = Files[i].LastWriteTimeUtc;
-                latestIndex = i;
+                oldestTime = Files[i].LastWriteTimeUtc;
+                oldestIndex = i;
             }
 
         }
-        return Files[latestIndex].FullName;
+        return Files[oldestIndex].FullName;
     }
 
     /// <summary>
@@ -163,8 +162,7 @@ public class SaveManager : MonoBehaviour
         memStream.Write(bytes, 0, bytes.Length);
         // Rewind after writing, or the reader starts at the end and finds no document.
         memStream.Seek(0, SeekOrigin.Begin);
-        var data = (PlayerData)serializer.Deserialize(XmlReader.Create(memStream, SafeReaderSettings()));
-        return data;
+        return (PlayerData)serializer.Deserialize(XmlReader.Create(memStream, SafeReaderSettings()));
     }
 
     public bool DataExists()
