@@ -91,10 +91,8 @@ public class Business : MonoBehaviour
 
     private string GetStatsString()
     {
-        string answer;
-        answer = "Business Size: " + master.business.level + "\nCash/sec: $" + GetCashPerSec().MakeString() + "\n\nTotal Earned: $" + master.business.totalEarned.MakeString()
+        return "Business Size: " + master.business.level + "\nCash/sec: $" + GetCashPerSec().MakeString() + "\n\nTotal Earned: $" + master.business.totalEarned.MakeString()
             + "\nTotal Spent: $" + master.business.totalSpent.MakeString() + "\n\nTotal BP Earned: " + master.business.totalBP;
-        return answer;
     }
 
     //buttons and reloading the buttons

@@ -11,10 +11,10 @@ public class PlayingCard : MonoBehaviour
     public Image[] cardSuitImgs;
     public GameObject cardBack;
 
-    public void Initialize(string val, int sui)
+    public void Initialize(string value, int suit)
     {
-        values.value = val;
-        values.suit = sui;
+        values.value = value;
+        values.suit = suit;
 
         for (int i = 0; i < cardSuitImgs.Length; i++)
         {
